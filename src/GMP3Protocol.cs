@@ -3872,6 +3872,9 @@ namespace Pridetra.Okc.External
             return (ARStatus)fun(_cb_monitor, unregister_cb);
         }
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate int foo(IntPtr students);
+
         public void Foo()
         {
             ARStatus ret = ARStatus.Success;
