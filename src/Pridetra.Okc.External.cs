@@ -657,13 +657,13 @@ namespace Pridetra.Okc.External
             /// </summary>
             const int RTLD_NOW = 2;
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             private static extern IntPtr dlopen(String fileName, int flags);
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             private static extern IntPtr dlsym(IntPtr handle, String symbol);
 
-            [DllImport("libdl.so")]
+            [DllImport("libdl.so.2")]
             private static extern IntPtr dlerror();
 
             public IntPtr LoadLibrary(string fileName)
