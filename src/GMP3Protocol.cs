@@ -892,7 +892,7 @@ namespace Pridetra.Okc.External
                 (CS_AR_add_item_to_basket_with_discount_by_vat)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(CS_AR_add_item_to_basket_with_discount_by_vat));
 
-            ret = (ARStatus)fun(terminalNo, receiptID, string2UTF8Ptr(item.descr), item.plu, item.qty, item.section, item.price, (int)item.discountType, item.discountValue);
+            ret = (ARStatus)fun(terminalNo, receiptID, string2UTF8Ptr(item.descr), item.plu, item.qty, item.vatRate, item.price, (int)item.discountType, item.discountValue);
 
             return ret;
         }
