@@ -1870,7 +1870,7 @@ int AR_print_current_fiscal_report(const char *terminal_no)
 int AR_print_past_fiscal_report(const char *terminal_no)
 {
     TERM(t, terminal_no);
-    return fiscal_report(t, "PAST FISCAL REPORT", 1, t->nz, 0);
+    return fiscal_report(t, "PAST FISCAL REPORT", 0, 1LL << 62, 0);
 }
 
 static long long day_key(const FISCAL_REPORT_DATE *d) { return (long long)d->year * 10000 + d->month * 100 + d->day; }
