@@ -203,14 +203,14 @@ namespace Pridetra.Okc.External
         /// <summary>
         /// Produces a 48-byte field: the ASCII bytes of itemName followed by spaces (32). Example:
         /// "Tea" gives 84, 101, 97 and then 45 spaces. Encoding.ASCII turns non-ASCII characters
-        /// into '?'. A name longer than 48 characters makes the first loop index past the buffer
-        /// and throw IndexOutOfRangeException, and a null itemName throws in GetBytes.
+        /// into '?'. A name longer than 48 characters is cut to its first 48, and a null itemName
+        /// throws in GetBytes.
         /// </summary>
         public void convertNameToByte()
         {
             nameByte = new byte[48];
             byte[] inputByte = Encoding.ASCII.GetBytes(itemName);
-            for (int i = 0; i < inputByte.Length; i++)
+            for (int i = 0; i < inputByte.Length && i < 48; i++)
             {
                 nameByte[i] = inputByte[i];
             }
@@ -222,13 +222,13 @@ namespace Pridetra.Okc.External
         
         /// <summary>
         /// Uses the same padding scheme with a 32-byte width: the barcode's ASCII bytes, then
-        /// spaces; more than 32 characters runs past the buffer.
+        /// spaces; more than 32 characters are cut to the first 32.
         /// </summary>
         public void convertbarcodetoByte()
         {
             barcodeByte = new byte[32];
             byte[] inputByte = Encoding.ASCII.GetBytes(barcode);
-            for (int i = 0; i < inputByte.Length; i++)
+            for (int i = 0; i < inputByte.Length && i < 32; i++)
             {
                 barcodeByte[i] = inputByte[i];
             }

@@ -138,6 +138,13 @@ namespace Pridetra.Okc.External.Tests
         }
 
         [Fact]
+        public void ALongItemNameIsCutToItsFortyEightByteField()
+        {
+            byte[] name = new __Item(new string('A', 50), 0, 1, SectionID.ID1).getDecsr();
+            Assert.Equal(new string('A', 48), System.Text.Encoding.ASCII.GetString(name));
+        }
+
+        [Fact]
         public void InfoReceiptsAreIssuedAndCounted()
         {
             GMP3Protocol register = Register.Ready("INF1");
