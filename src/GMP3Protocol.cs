@@ -456,7 +456,7 @@ namespace Pridetra.Okc.External
                 (CS_AR_get_device_list)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(CS_AR_get_device_list));
 
-            fun(status, ptr);
+            stat = (ARStatus)fun(status, ptr);
 
             if (stat != ARStatus.Success)
             {

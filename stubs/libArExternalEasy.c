@@ -429,6 +429,8 @@ int AR_is_device_registered(const char *terminal_no)
 
 int CS_AR_get_device_list(int status, DEVICE_LIST *list)
 {
+    if (status < 0 || status > ST_NOT_REGISTERED)
+        return E_INVALID_PARA;
     list->count = list->index = 0;
     for (int i = 0; i < nterminals; i++)
         if (status == 0 || terminals[i]->status == status)

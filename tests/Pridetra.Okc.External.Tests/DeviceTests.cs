@@ -25,6 +25,7 @@ namespace Pridetra.Okc.External.Tests
             Assert.Contains("DEV2", list);
 
             Assert.Equal(ARStatus.Success, GMP3Protocol.monitorDevices(s => monitored.Add(s), null));
+            Assert.Equal(ARStatus.AR_ERROR_SYSTEM_INVALID_PARA, register.getDeviceList((DeviceStatus)6, list));
             Assert.Contains(monitored, s => Register.Text(s.terminalNo) == "DEV2" && s.status == DeviceStatus.Paired);
 
             // The stand-in sends the state in the status word's top byte; the wrapper shifts it down.
