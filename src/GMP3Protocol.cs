@@ -12,6 +12,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Text;
 
 namespace Pridetra.Okc.External
@@ -3678,12 +3679,16 @@ namespace Pridetra.Okc.External
         public delegate void onUnregisteredDeviceDetectedCallback();
 
         /// <summary>
-        /// Static so the user handler and its native-facing wrapper stay reachable while native
-        /// code may still call back. Each paymentItemCreditDetailed call replaces both, for all
-        /// instances.
+        /// The last handler and wrapper given to paymentItemCreditDetailed, for any instance.
         /// </summary>
         static private OnPaymentDetailedResultCallback detailed_cb = null;
         static private __OnPaymentDetailedResultCallback __detailed_cb = null;
+
+        /// <summary>
+        /// The callback handed to native code for each terminal's credit payment, kept reachable
+        /// while native code may still call back, until the terminal's next credit payment.
+        /// </summary>
+        static private ConcurrentDictionary<String, Delegate> payment_cbs = new ConcurrentDictionary<String, Delegate>();
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int CS_AR_payment_item_credit_detailed([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
@@ -3702,7 +3707,7 @@ namespace Pridetra.Okc.External
 
 
         /// <summary>
-        /// The callback cb, null by default, is passed straight to
+        /// The callback cb, null by default, is kept for this terminal and passed straight to
         /// AR_payment_item_credit_operator_id. amount defaults to 0.0 and the operator id to
         /// SHOW_BANK_OPERATOR_LIST.
         /// </summary>
@@ -3716,14 +3721,15 @@ namespace Pridetra.Okc.External
                 (AR_payment_item_credit_operator_id)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(AR_payment_item_credit_operator_id));
 
+            payment_cbs[terminalNo] = cb;
             return (ARStatus)fun(terminalNo, string2UTF8Ptr(descr), amount
                         , currencyId, receiptId, cb, (int)operatorId);
         }
 
         /// <summary>
         /// Wraps cb so native code reports a raw PAYMENT_DETAILS pointer while the caller receives
-        /// a converted PaymentDetails. The wrapper is stored in a static field before the native
-        /// call receives it.
+        /// a converted PaymentDetails. The wrapper is kept for this terminal before the native call
+        /// receives it.
         /// </summary>
         public ARStatus paymentItemCreditDetailed(String descr, CurrencyID currencyId, int receiptId
             , OnPaymentDetailedResultCallback cb, double amount = 0.0
@@ -3756,10 +3762,8 @@ namespace Pridetra.Okc.External
                 details.payment_currency = buffer.payment_currency / 100F;
                 details.item_count = buffer.item_count;
 
-                // Reads the static detailed_cb at callback time, so a later
-                // paymentItemCreditDetailed call redirects results from earlier payments to the
-                // newer handler too.
-                detailed_cb(result, details);
+                // Each payment's result goes to the handler given with it.
+                cb(result, details);
             };
 
             /* Call native function */
@@ -3768,6 +3772,7 @@ namespace Pridetra.Okc.External
                 (CS_AR_payment_item_credit_detailed)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(CS_AR_payment_item_credit_detailed));
 
+            payment_cbs[terminalNo] = __detailed_cb;
             return (ARStatus)fun(terminalNo, string2UTF8Ptr(descr), amount
                         , currencyId, receiptId, __detailed_cb, (int)operatorId);
         }
@@ -3775,11 +3780,16 @@ namespace Pridetra.Okc.External
 
 
         /// <summary>
-        /// Static, so one user handler and one wrapper serve every instance. A later
-        /// setDeviceStatusChangedCb call replaces both.
+        /// The last handler and wrapper given to setDeviceStatusChangedCb, for any instance.
         /// </summary>
         private static onDeviceStatusChangedCallback cb;
         private static _onDeviceStatusChangedCallback _cb;
+
+        /// <summary>
+        /// Each terminal's wrapper, kept reachable while native code may call it, until the
+        /// terminal's next registration replaces it.
+        /// </summary>
+        private static ConcurrentDictionary<String, _onDeviceStatusChangedCallback> status_cbs = new ConcurrentDictionary<String, _onDeviceStatusChangedCallback>();
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int AR_set_device_status_changed_cb([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
@@ -3789,7 +3799,7 @@ namespace Pridetra.Okc.External
 
         /// <summary>
         /// Registers a status-change handler for this terminal. Native code calls the _cb wrapper,
-        /// which turns TERMINAL_STATUS into a TerminalStatus and forwards it to the stored handler.
+        /// which turns TERMINAL_STATUS into a TerminalStatus and forwards it to this handler.
         /// </summary>
         public ARStatus setDeviceStatusChangedCb(onDeviceStatusChangedCallback __cb)
         {
@@ -3807,11 +3817,11 @@ namespace Pridetra.Okc.External
                 termStatus.terminalNo = no;
                 termStatus.status = status;
 
-                // The wrapper reads the static cb at call time and skips the call when it is null.
-                // A null handler therefore silently drops status changes.
-                if (cb != null)
+                // The wrapper skips the call when its handler is null, so a null handler silently
+                // drops status changes.
+                if (__cb != null)
                 {
-                    cb(termStatus);
+                    __cb(termStatus);
                 }
             };
 
@@ -3820,6 +3830,7 @@ namespace Pridetra.Okc.External
                 (AR_set_device_status_changed_cb)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(AR_set_device_status_changed_cb));
 
+            status_cbs[terminalNo] = _cb;
             return (ARStatus)fun(terminalNo, _cb);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Pridetra.Okc.External;
@@ -12,6 +13,7 @@ namespace Pridetra.Okc.External.Tests
         {
             var changed = new List<TerminalStatus>();
             var monitored = new List<TerminalStatus>();
+            var otherChanged = new List<TerminalStatus>();
             GMP3Protocol register = Register.Paired("DEV1");
             Assert.Equal(ARStatus.Success, register.insertDevice("DEV2"));
             Assert.True(register.isDeviceRegistered("DEV2"));
@@ -23,15 +25,20 @@ namespace Pridetra.Okc.External.Tests
             Assert.Equal(ARStatus.Success, register.getDeviceList(DeviceStatus.Paired, list));
             Assert.Contains("DEV1", list);
             Assert.Contains("DEV2", list);
+            Assert.Equal(ARStatus.AR_ERROR_SYSTEM_INVALID_PARA, register.getDeviceList((DeviceStatus)6, list));
 
             Assert.Equal(ARStatus.Success, GMP3Protocol.monitorDevices(s => monitored.Add(s), null));
-            Assert.Equal(ARStatus.AR_ERROR_SYSTEM_INVALID_PARA, register.getDeviceList((DeviceStatus)6, list));
             Assert.Contains(monitored, s => Register.Text(s.terminalNo) == "DEV2" && s.status == DeviceStatus.Paired);
 
             // The stand-in sends the state in the status word's top byte; the wrapper shifts it down.
+            // Each terminal's handler keeps its events after another terminal registers its own.
             Assert.Equal(ARStatus.Success, register.setDeviceStatusChangedCb(s => changed.Add(s)));
+            Assert.Equal(ARStatus.Success, new GMP3Protocol("DEV2").setDeviceStatusChangedCb(s => otherChanged.Add(s)));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Assert.Equal(ARStatus.Success, register.removeDevice("DEV1"));
             Assert.Equal("DEV1", Register.Text(changed.Single().terminalNo));
+            Assert.Empty(otherChanged);
             Assert.Equal(DeviceStatus.NotRegistered, changed.Single().status);
             Assert.False(register.isDeviceRegistered("DEV1"));
             Assert.False(register.isDevicePaired());
