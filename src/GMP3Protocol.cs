@@ -495,7 +495,6 @@ namespace Pridetra.Okc.External
             ARStatus stat = ARStatus.Success;
 
             BANK_LIST_HANDLE buffer = new BANK_LIST_HANDLE();
-            OPERATOR_ID_BANK_PAIR brs = new OPERATOR_ID_BANK_PAIR();
 
             buffer.banks = new OPERATOR_ID_BANK_PAIR[256];
 
@@ -564,9 +563,7 @@ namespace Pridetra.Okc.External
             IntPtr pfunc = library.GetProcAddress("AR_is_device_registered");
             AR_is_device_registered fun = (AR_is_device_registered)Marshal.GetDelegateForFunctionPointer(pfunc, typeof(AR_is_device_registered));
 
-            int i = (int)fun(terminalNo);
-            
-            return i == 0;
+            return fun(terminalNo) == 0;
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -582,9 +579,7 @@ namespace Pridetra.Okc.External
             IntPtr pfunc = library.GetProcAddress("AR_config_remove_device");
             AR_config_remove_device fun = (AR_config_remove_device)Marshal.GetDelegateForFunctionPointer(pfunc, typeof(AR_config_remove_device));
 
-            int ret = (int)fun(terminalNo);
-
-            return (ARStatus)ret;
+            return (ARStatus)fun(terminalNo);
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -599,9 +594,7 @@ namespace Pridetra.Okc.External
             /* Call native function */
             IntPtr pfunc = library.GetProcAddress("AR_config_insert_serial_interface");
             AR_config_insert_serial_interface fun = (AR_config_insert_serial_interface)Marshal.GetDelegateForFunctionPointer(pfunc, typeof(AR_config_insert_serial_interface));
-            int ret = (int)fun(iface);
-
-            return (ARStatus)ret;
+            return (ARStatus)fun(iface);
         }
 
 
@@ -1003,7 +996,7 @@ namespace Pridetra.Okc.External
                 (pfunc, typeof(AR_begin_sale_receipt));
 
             /* Send result */
-            return (int)fun (terminalNo );
+            return fun (terminalNo );
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -1949,8 +1942,7 @@ namespace Pridetra.Okc.External
                 (pfunc, typeof(AR_is_device_paired));
 
             /* Send result */
-            bool ret = fun(terminalNo) == 1;
-            return ret;
+            return fun(terminalNo) == 1;
         }
 
         /// <summary>
@@ -2465,7 +2457,7 @@ namespace Pridetra.Okc.External
         /// </summary>
         internal ARStatus __getDailyData(DailyDataType type, ref DailyData result, int ZNo = 0)
         {
-            ARStatus ret = new ARStatus();
+            ARStatus ret = ARStatus.Success;
             DAILY_DATA buffer = new DAILY_DATA();
 
             // The arrays are allocated before the native call, so on failure result still gets
@@ -2891,7 +2883,7 @@ namespace Pridetra.Okc.External
 
             Marshal.FreeHGlobal(ptr);
 
-            return (ARStatus)ret;
+            return ret;
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -3293,7 +3285,7 @@ namespace Pridetra.Okc.External
             result.payment_ccard = (float)buffer.payment_ccard / 100;
             result.payment_credit = (float)buffer.payment_credit / 100;
             result.payment_currency = (float)buffer.payment_currency / 100;
-            result.item_count = (int)buffer.item_count;
+            result.item_count = buffer.item_count;
 
             // Always 60 item slots. Only the first item_count are filled, so item_count must not
             // exceed 60; the rest stay as new Item objects.
@@ -3315,7 +3307,7 @@ namespace Pridetra.Okc.External
 
             // Credit entries follow the same pattern: 60 slots, the first credit_item_count
             // filled, and amounts divided by 100.
-            result.credit_item_count = (int)buffer.credit_item_count;
+            result.credit_item_count = buffer.credit_item_count;
 
             result.credit_items = new CreditItemDetails[60];
             for (int i = 0; i < 60; i++)
@@ -3323,8 +3315,8 @@ namespace Pridetra.Okc.External
             for (int i = 0; i < result.credit_item_count; i++)
             {
                 result.credit_items[i].descr = Encoding.UTF8.GetString(buffer.credit_items[i].descr);
-                result.credit_items[i].type = (int)buffer.credit_items[i].type;
-                result.credit_items[i].operator_id = (int)buffer.credit_items[i].operator_id;
+                result.credit_items[i].type = buffer.credit_items[i].type;
+                result.credit_items[i].operator_id = buffer.credit_items[i].operator_id;
                 result.credit_items[i].amount = (float)buffer.credit_items[i].amount / 100;
             }
 
@@ -3376,7 +3368,7 @@ namespace Pridetra.Okc.External
             result.payment_ccard = (float)buffer.payment_ccard / 100;
             result.payment_credit = (float)buffer.payment_credit / 100;
             result.payment_currency = (float)buffer.payment_currency / 100;
-            result.item_count = (int)buffer.item_count;
+            result.item_count = buffer.item_count;
 
             result.items = new Item[60];
             for (int i = 0; i < 60; i++)
@@ -3392,7 +3384,7 @@ namespace Pridetra.Okc.External
                 result.items[i].surcharge = (float)buffer.items[i].surcharge / 100;
             }
 
-            result.credit_item_count = (int)buffer.credit_item_count;
+            result.credit_item_count = buffer.credit_item_count;
 
             result.credit_items = new CreditItemDetails[60];
             for (int i = 0; i < 60; i++)
@@ -3400,8 +3392,8 @@ namespace Pridetra.Okc.External
             for (int i = 0; i < result.credit_item_count; i++)
             {
                 result.credit_items[i].descr = Encoding.UTF8.GetString(buffer.credit_items[i].descr);
-                result.credit_items[i].type = (int)buffer.credit_items[i].type;
-                result.credit_items[i].operator_id = (int)buffer.credit_items[i].operator_id;
+                result.credit_items[i].type = buffer.credit_items[i].type;
+                result.credit_items[i].operator_id = buffer.credit_items[i].operator_id;
                 result.credit_items[i].amount = (float)buffer.credit_items[i].amount / 100;
             }
 
@@ -3541,9 +3533,8 @@ namespace Pridetra.Okc.External
         /// </summary>
         public ARStatus getNETLibVersion(ref String version)
         {
-            ARStatus ret = ARStatus.Success;
             version =typeof(GMP3Protocol).Assembly.GetName().Version.ToString();
-            return ret;
+            return ARStatus.Success;
         }
 
 
@@ -3740,10 +3731,9 @@ namespace Pridetra.Okc.External
             // applies the same conversions as paymentItemDetailed before calling the user handler.
             __detailed_cb = delegate(ARStatus result, IntPtr _details)
             {
-                PAYMENT_DETAILS buffer = new PAYMENT_DETAILS();
                 // The pointer belongs to native code. PtrToStructure copies its contents into
                 // managed memory, so only the copy is used after this line.
-                buffer = (PAYMENT_DETAILS)Marshal.PtrToStructure(_details, typeof(PAYMENT_DETAILS));
+                PAYMENT_DETAILS buffer = (PAYMENT_DETAILS)Marshal.PtrToStructure(_details, typeof(PAYMENT_DETAILS));
 
                 PaymentDetails details = new PaymentDetails();
                 details.is_payment_completed = buffer.is_payment_completed == 1;

@@ -471,11 +471,11 @@ namespace Pridetra.Okc.External
             string libraryPath = getLibraryPath();
             // The loader is picked from isLinux at call time, so a platform that reports MacOSX
             // also takes the libdl path.
-            libraryLoadUtils = isLinux() ? (new LibraryLoadUtilsLinux() as LibraryLoadUtils) : (new LibraryLoadUtilsWindows() as LibraryLoadUtils);
+            libraryLoadUtils = isLinux() ? new LibraryLoadUtilsLinux() : new LibraryLoadUtilsWindows();
             libraryHandle = libraryLoadUtils.LoadLibrary(libraryPath);
             // LoadLibrary and dlopen both return a null handle on failure, which becomes false
             // here.
-            return libraryHandle != IntPtr.Zero ? true : false;
+            return libraryHandle != IntPtr.Zero;
         }
 
 
