@@ -493,14 +493,14 @@ namespace Pridetra.Okc.External
         }
 
         /// <summary>
-        /// Environment.OSVersion.Platform values 4 and 6 are PlatformID.Unix and PlatformID.MacOSX,
-        /// and 128 is the value older Mono runtimes report for Unix; every other value, including
-        /// all Windows values, counts as not Linux.
+        /// PlatformID.Unix and PlatformID.MacOSX count as Linux, and so does 128, the value older
+        /// Mono runtimes report for Unix; every other value, including all Windows values, counts
+        /// as not Linux.
         /// </summary>
         bool isLinux()
         {
-            int p = (int)Environment.OSVersion.Platform;
-            return (p == 4) || (p == 6) || (p == 128);
+            PlatformID p = Environment.OSVersion.Platform;
+            return (p == PlatformID.Unix) || (p == PlatformID.MacOSX) || ((int)p == 128);
         }
 
         /// <summary>
