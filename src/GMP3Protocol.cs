@@ -271,11 +271,6 @@ namespace Pridetra.Okc.External
         const int G_ADJUSTMENT                =27;
         const int G_CURRENCY                  =28;   
         const int G_RECEIPT_LIMIT             =29;
-        /// <summary>
-        /// Besides its role in this group, G_SETTINGS_CASHIER supplies the value 30 that
-        /// getPlusTable uses as its number of Plu slots. That matches the 30 entries declared in
-        /// PLUS_TABLE.
-        /// </summary>
         const int G_SETTINGS_CASHIER          =30;
         const int G_SETTINGS_DATETIME         =31;
         const int G_FISCAL_DATA               =32;
@@ -293,9 +288,7 @@ namespace Pridetra.Okc.External
         const int O_SALE_RECEIPT_STATUS       =9;
 
         /// <summary>
-        /// The value 8 sets slot counts beyond currencies. queryAllCurrencyTable queries currency
-        /// ids 1 to 7. getSectionsTable and getVATsTable allocate 8 result slots each.
-        /// __getDailyData sizes its currency arrays as 8 - 2 = 6.
+        /// queryAllCurrencyTable queries currency ids 1 to 7, below this count.
         /// </summary>
         public const int MAX_CURRENCY_COUNT = 8;
     
@@ -1549,10 +1542,10 @@ namespace Pridetra.Okc.External
             buffer = (PLUS_TABLE)Marshal.PtrToStructure(ptr, typeof(PLUS_TABLE));
             table.plu_count = buffer.plu_count;
 
-            // Always 30 slots, the value of G_SETTINGS_CASHIER and the size of PLUS_TABLE.table.
-            // Slots past plu_count stay as new Plu objects.
-            table.plu = new Plu[G_SETTINGS_CASHIER];
-            for (int k = 0; k < G_SETTINGS_CASHIER; k++)
+            // Always 30 slots, the size of PLUS_TABLE.table. Slots past plu_count stay as new Plu
+            // objects.
+            table.plu = new Plu[30];
+            for (int k = 0; k < 30; k++)
             {
                 table.plu[k] = new Plu();
             }
@@ -1668,10 +1661,10 @@ namespace Pridetra.Okc.External
             /* Retrieve the data */
             buffer = (SECTIONS_TABLE)Marshal.PtrToStructure(ptr, typeof(SECTIONS_TABLE));
             table.section_count = buffer.section_count;
-            // Eight slots (MAX_CURRENCY_COUNT), matching SECTIONS_TABLE's 8 entries. Slots at or
-            // beyond section_count remain as new, empty Section objects.
-            table.section = new Section[MAX_CURRENCY_COUNT];
-            for (int i = 0; i < MAX_CURRENCY_COUNT; i++)
+            // Eight slots, matching SECTIONS_TABLE's 8 entries. Slots at or beyond section_count
+            // remain as new, empty Section objects.
+            table.section = new Section[8];
+            for (int i = 0; i < 8; i++)
                 table.section[i] = new Section();
             for (int i = 0; i < buffer.section_count; i++)
             {
@@ -1875,10 +1868,10 @@ namespace Pridetra.Okc.External
             buffer = (VATS_TABLE)Marshal.PtrToStructure(ptr, typeof(VATS_TABLE));
             table.vat_count = buffer.vat_count;
 
-            // Eight slots (MAX_CURRENCY_COUNT), matching VATS_TABLE's 8 entries. Entries past
-            // vat_count stay as new VatTable objects.
-            table.vat = new VatTable[MAX_CURRENCY_COUNT];
-            for (int i = 0; i < MAX_CURRENCY_COUNT; i++)
+            // Eight slots, matching VATS_TABLE's 8 entries. Entries past vat_count stay as new
+            // VatTable objects.
+            table.vat = new VatTable[8];
+            for (int i = 0; i < 8; i++)
                 table.vat[i] = new VatTable();
             for (int i = 0; i < buffer.vat_count; i++)
             {
@@ -2461,14 +2454,14 @@ namespace Pridetra.Okc.External
             DAILY_DATA buffer = new DAILY_DATA();
 
             // The arrays are allocated before the native call, so on failure result still gets
-            // fresh zeroed arrays. Sizes are 12 sections, 6 currencies (MAX_CURRENCY_COUNT - 2)
+            // fresh zeroed arrays. Sizes are 12 sections, 6 currencies
             // and 8 VAT rates.
             result.section_amount = new double[12];
             result.section_name = new String[12];
             result.section_quantity = new double[12];
-            result.currency_total = new double[MAX_CURRENCY_COUNT - 2];
-            result.currency_name = new String[MAX_CURRENCY_COUNT - 2];
-            result.currency_totalinlocal = new double[MAX_CURRENCY_COUNT - 2];
+            result.currency_total = new double[6];
+            result.currency_name = new String[6];
+            result.currency_totalinlocal = new double[6];
             result.vat_total = new double[8];
             result.vat_rate = new double[8];
             result.vat_totalvat = new double[8];
@@ -2552,7 +2545,7 @@ namespace Pridetra.Okc.External
                 result.section_quantity[i] = (float)buffer.section_quantity[i] / 100;
             }
             // Currency totals use ten-thousandths, unlike the other amounts: 1500000 becomes 150.
-            for (int i = 0; i < MAX_CURRENCY_COUNT - 2; i++)
+            for (int i = 0; i < 6; i++)
             {
                 result.currency_total[i] = (float)buffer.currency_total[i] / 10000;
                 result.currency_name[i] = buffer.currency_name[i].name;
