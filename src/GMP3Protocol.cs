@@ -1210,11 +1210,11 @@ namespace Pridetra.Okc.External
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int AR_payment_item([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
-            IntPtr descr, PaymentType ptype, double amount, CurrencyID cid, int recepitid);
+            IntPtr descr, PaymentType ptype, double amount, CurrencyID cid, int receiptid);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int CS_AR_payment_item([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
-            IntPtr descr, PaymentType ptype, double amount, CurrencyID cid, int recepitid, int operator_id);
+            IntPtr descr, PaymentType ptype, double amount, CurrencyID cid, int receiptid, int operator_id);
 
         /// <summary>
         /// Uses the same CS_AR_payment_item export as paymentItem, but fixes the payment type to
@@ -1256,7 +1256,7 @@ namespace Pridetra.Okc.External
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int CS_AR_payment_item_detailed([MarshalAs(UnmanagedType.LPStr)] String terminal_no, IntPtr descr, PaymentType ptype,
-                                             double amount, CurrencyID cid, int recepitid, IntPtr payment_details, int operator_id);
+                                             double amount, CurrencyID cid, int receiptid, IntPtr payment_details, int operator_id);
 
         /// <summary>
         /// Like paymentItem, but native code also fills a PAYMENT_DETAILS block. On success its
@@ -3067,11 +3067,11 @@ namespace Pridetra.Okc.External
             parameter2.year = end.year;
 
             /* Create a managed memory buffer for function input param */
-            IntPtr pramPtr1 = Marshal.AllocHGlobal(Marshal.SizeOf(parameter1));
-            Marshal.StructureToPtr(parameter1, pramPtr1, false);
+            IntPtr paramPtr1 = Marshal.AllocHGlobal(Marshal.SizeOf(parameter1));
+            Marshal.StructureToPtr(parameter1, paramPtr1, false);
 
-            IntPtr pramPtr2 = Marshal.AllocHGlobal(Marshal.SizeOf(parameter2));
-            Marshal.StructureToPtr(parameter2, pramPtr2, false);
+            IntPtr paramPtr2 = Marshal.AllocHGlobal(Marshal.SizeOf(parameter2));
+            Marshal.StructureToPtr(parameter2, paramPtr2, false);
 
             IntPtr handlePtr = IntPtr.Zero;
 
@@ -3082,12 +3082,12 @@ namespace Pridetra.Okc.External
                 (AR_get_EJ_report_handle_between_dates)Marshal.GetDelegateForFunctionPointer
                 (pfunc, typeof(AR_get_EJ_report_handle_between_dates));
 
-            ret = (ARStatus)fun(terminalNo, mode, pramPtr1, pramPtr2, ref handlePtr);
+            ret = (ARStatus)fun(terminalNo, mode, paramPtr1, paramPtr2, ref handlePtr);
 
             if (ret != ARStatus.Success)
             {
-                Marshal.FreeHGlobal(pramPtr1);
-                Marshal.FreeHGlobal(pramPtr2);
+                Marshal.FreeHGlobal(paramPtr1);
+                Marshal.FreeHGlobal(paramPtr2);
                 Marshal.FreeHGlobal(handlePtr);
                 return ret;
             }
@@ -3107,8 +3107,8 @@ namespace Pridetra.Okc.External
             }
 
             // The two date blocks are freed once the handle has been copied out.
-            Marshal.FreeHGlobal(pramPtr1);
-            Marshal.FreeHGlobal(pramPtr2);
+            Marshal.FreeHGlobal(paramPtr1);
+            Marshal.FreeHGlobal(paramPtr2);
 
             return ret;
         }
@@ -3677,17 +3677,17 @@ namespace Pridetra.Okc.External
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int CS_AR_payment_item_credit_detailed([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
                         IntPtr descr, double amount,
-                        CurrencyID cid, int recepitid, [MarshalAs(UnmanagedType.FunctionPtr)] __OnPaymentDetailedResultCallback cb, int operator_id);
+                        CurrencyID cid, int receiptid, [MarshalAs(UnmanagedType.FunctionPtr)] __OnPaymentDetailedResultCallback cb, int operator_id);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int AR_payment_item_credit([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
                         IntPtr descr, double amount,
-                        CurrencyID cid, int recepitid, [MarshalAs(UnmanagedType.FunctionPtr)] OnPaymentResultCallback cb);
+                        CurrencyID cid, int receiptid, [MarshalAs(UnmanagedType.FunctionPtr)] OnPaymentResultCallback cb);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int AR_payment_item_credit_operator_id([MarshalAs(UnmanagedType.LPStr)] String terminal_no,
                         IntPtr descr, double amount,
-                        CurrencyID cid, int recepitid, [MarshalAs(UnmanagedType.FunctionPtr)] OnPaymentResultCallback cb, int operator_id);
+                        CurrencyID cid, int receiptid, [MarshalAs(UnmanagedType.FunctionPtr)] OnPaymentResultCallback cb, int operator_id);
 
 
         /// <summary>
