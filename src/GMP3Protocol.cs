@@ -2454,8 +2454,7 @@ namespace Pridetra.Okc.External
             DAILY_DATA buffer = new DAILY_DATA();
 
             // The arrays are allocated before the native call, so on failure result still gets
-            // fresh zeroed arrays. Sizes are 12 sections, 6 currencies
-            // and 8 VAT rates.
+            // fresh zeroed arrays. Sizes are 12 sections, 6 currencies and 8 VAT rates.
             result.section_amount = new double[12];
             result.section_name = new String[12];
             result.section_quantity = new double[12];
